@@ -1,0 +1,7 @@
+using Room;
+using Room.World_.Mobs_;
+using UnityEngine;
+
+public class Boss_Ghost : Mob
+{
+}

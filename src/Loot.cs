@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+using WindCompany.Network.Datagram;
+
+[Serializable]
+public class Loot : IWritable
+{
+    [SerializeField]
+    private LootType _type;
+    [SerializeField]
+    [Min(0)]
+    private Vector2Int _minMaxCount;
+
+    public LootType Type => _type;
+    public int Count => UnityEngine.Random.Range(_minMaxCount.x, _minMaxCount.y);
+
+    public Datagram WriteToDatagram(Datagram datagram)
+    {
+        return datagram
+            .Write((byte)Type)
+            .Write(Count);
+    }
+}

@@ -1,0 +1,7 @@
+public enum ObjectType : byte
+{
+    Player,
+    Mob,
+    Building,
+    Environment,
+}

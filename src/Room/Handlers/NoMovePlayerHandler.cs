@@ -1,0 +1,69 @@
+using Room.World_.Mobs_;
+using UnityEngine;
+using WindCompany.Network;
+
+namespace Room.Handlers
+{
+    public class NoMovePlayerHandler : MessageHandler
+    {
+        private Player sender;
+
+        public override bool ReadMessage(Datagram receiveDatagram, int receivedLength)
+        {
+            if (!Network.PlayersByConnection.TryGetValue(senderID, out sender))
+                return false;
+            return true;
+        }
+
+        public override void ExecuteMessage(Datagram sendDatagram)
+        {
+            float posX = sender.Character.Transform.position.x;
+            float posY = sender.Character.Transform.position.y;
+
+            sendDatagram.Reset().Write((byte)4);
+
+            int count = 0;
+            var pos = sendDatagram.index;
+            float x, y;
+            sendDatagram.Skip(4);
+            
+            foreach (Player player in Network.Players.Values)
+            {
+                if (player.Equals(sender))
+                    continue;
+                if (!player.Character.gameObject.activeSelf)
+                    continue;
+                x = player.Character.Transform.position.x - posX;
+                y = player.Character.Transform.position.y - posY;
+                if (x * x + y * y >= 900 && !(sender.Clan?.Equals(player.Clan) ?? false))
+                    continue;
+                count++;
+
+                sendDatagram.Write(player.ID).Write(player.Character.Transform.position.x).Write(player.Character.Transform.position.y).Write(player.Character.Transform.eulerAngles.z).Write(player.Character.Rigidbody.velocity.x).Write(player.Character.Rigidbody.velocity.y);
+            }
+
+            var pos2 = sendDatagram.index;
+            sendDatagram.Seek(pos).Write(count).Seek(pos2);
+
+            int mobCount = 0;
+            pos = sendDatagram.index;
+            sendDatagram.Skip(4);
+            foreach (Mob mob in World_.World.Mobs.Values)
+            {
+                x = mob.Transform.position.x - posX;
+                y = mob.Transform.position.y - posY;
+                if (!mob.ResourceID.Equals(7) && x*x + y*y >= 900)
+                    continue;
+                mobCount++;
+
+                sendDatagram.Write(mob.ID).Write(mob.Transform.position.x).Write(mob.Transform.position.y).Write(mob.Transform.eulerAngles.z).Write(mob.Rigidbody.velocity.x).Write(mob.Rigidbody.velocity.y);
+            }
+
+            pos2 = sendDatagram.index;
+            sendDatagram.Seek(pos).Write(mobCount).Seek(pos2);
+
+            if (count + mobCount > 0)
+                sender.SendUnreliableFragmented();
+        }
+    }
+}
