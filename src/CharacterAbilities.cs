@@ -1,5 +1,5 @@
 using System;
-using WindCompany.Network.Datagram;
+using WindCompany.Network;
 
 [Serializable]
 public class CharacterAbilities : IWritable, IReadable, ISafelyReadable

@@ -1,5 +1,5 @@
 using UnityEngine;
-using WindCompany.Network.Datagram;
+using WindCompany.Network;
 using Room;
 
 public class Tool_ShortRange : Tool

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using WindCompany.Network.Datagram;
+using WindCompany.Network;
 
 
 [Serializable]

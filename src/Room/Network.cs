@@ -349,7 +349,7 @@ namespace Room
             // Replies only to this connection with the current player count and the maximum, sent
             // reliably.
             sendDatagram.Reset()
-                .Write((byte)HandlerID.OnInitClient)
+                .Write((byte)SendMessageType.GetRoomSettings)
                 .Write(Players.Count)
                 .Write(MaxPlayerCount);
             WindNetwork.SendReliable(id);
@@ -387,7 +387,7 @@ namespace Room
             // remaining players.
             WindNetwork.SendDatagram
                 .Reset()
-                .Write((byte)HandlerID.OnDisconnectedPlayer)
+                .Write((byte)SendMessageType.PlayerLeft)
                 .Write(player.ID);
 
             foreach (var other in Players.Values)
@@ -399,7 +399,7 @@ namespace Room
             // before expiry become 4.
             WindNetwork.SendDatagram
                 .Reset()
-                .Write((byte)HandlerID.OnInitClient)
+                .Write((byte)SendMessageType.GetRoomSettings)
                 .Write(Players.Count)
                 .Write(MaxPlayerCount);
 
@@ -424,27 +424,12 @@ namespace Room
                 if (mob.Health - damage > mob.MaxHealth) { damage = -(mob.MaxHealth - mob.Health); }
                 mob.Health -= damage;
 
-                // Layout: ID, new health, hit position, knockback force and attacker ID, with loot
-                // appended only on death.
-                WindNetwork.SendDatagram
-                    .Reset()
-                    .Write((byte)HandlerID.OnMobDamage)
-                    .Write(id)
-                    .Write(mob.Health)
-                    .Write(pos)
-                    .Write(knockBackForce)
-                    .Write(playerId);
-
                 // The attacker may not be a current player; in that case null is passed to OnDead
                 // and OnHit.
                 Players.TryGetValue(playerId, out Player player);
 
                 if (mob.Health <= 0)
                 {
-                    // Loot is written only when health reaches zero or below, so clients read it
-                    // only in that case.
-                    WindNetwork.SendDatagram.Write(mob.Loot);
-
                     // The mob leaves World.Mobs before Destroy. Unity finishes destruction at the
                     // end of the frame, so OnDead can still use the mob.
                     Room.World_.World.Mobs.Remove(mobID);
@@ -458,8 +443,25 @@ namespace Room
                     mob.OnHit(player?.Character);
                 }
 
-                // The broadcast comes after OnDead and OnHit, so those must not build another
-                // message in SendDatagram, or this one would be replaced.
+                // Built after OnDead and OnHit, which may send messages of their own through
+                // SendDatagram, and broadcast at once. Layout: ID, new health, hit position,
+                // knockback force and attacker ID, with loot appended only on death.
+                WindNetwork.SendDatagram
+                    .Reset()
+                    .Write((byte)SendMessageType.MobDamage)
+                    .Write(id)
+                    .Write(mob.Health)
+                    .Write(pos)
+                    .Write(knockBackForce)
+                    .Write(playerId);
+
+                if (mob.Health <= 0)
+                {
+                    // Loot is written only when health reaches zero or below, so clients read it
+                    // only in that case.
+                    WindNetwork.SendDatagram.Write(mob.Loot);
+                }
+
                 foreach (var other in Players.Values)
                 {
                     other.SendReliable();
@@ -480,7 +482,7 @@ namespace Room
 
                 WindNetwork.SendDatagram
                     .Reset()
-                    .Write((byte)HandlerID.OnEnvironmentDamage)
+                    .Write((byte)SendMessageType.EnvironmentDamage)
                     .Write(id)
                     .Write(env.Health)
                     .Write(pos)
@@ -519,7 +521,7 @@ namespace Room
 
                 WindNetwork.SendDatagram
                     .Reset()
-                    .Write((byte)HandlerID.OnBuildingDamage)
+                    .Write((byte)SendMessageType.BuildingDamage)
                     .Write(ownerID)
                     .Write(id)
                     .Write(building.Health)
@@ -551,7 +553,7 @@ namespace Room
         {
             WindNetwork.SendDatagram
                 .Reset()
-                .Write((byte)HandlerID.OnCreateBullet)
+                .Write((byte)SendMessageType.CreateBullet)
                 .Write(resourceID)
                 .Write(pos_x)
                 .Write(pos_y)
@@ -571,7 +573,7 @@ namespace Room
         public static void SendMobAnimation(int id, int animation)
         {
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnMobAnimation)
+                .Write((byte)SendMessageType.MobAnimation)
                 .Write(id)
                 .Write(animation);
 
@@ -596,7 +598,7 @@ namespace Room
                 player.Character.Health -= damage;
 
                 WindNetwork.SendDatagram.Reset()
-                    .Write((byte)HandlerID.OnPlayerDamage)
+                    .Write((byte)SendMessageType.PlayerDamage)
                     .Write(id)
                     .Write(player.Character.Health)
                     .Write(pos)
@@ -631,7 +633,7 @@ namespace Room
         {
 
             WindNetwork.SendDatagram.Reset()
-                    .Write((byte)HandlerID.OnMobRPC)
+                    .Write((byte)SendMessageType.MobRPC)
                     .Write(id)
                     .Write(funcID);
             // With a buffer, bufLength bytes from its start are written; without one, an int zero
@@ -655,7 +657,7 @@ namespace Room
         {
             // Layout: ID, resource ID, x scale, x and y position, z rotation and health.
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnMobSpawn)
+                .Write((byte)SendMessageType.SpawnMob)
                 .Write(mob.ID)
                 .Write(mob.ResourceID)
                 .Write(mob.Transform.localScale.x)
@@ -695,7 +697,7 @@ namespace Room
         public static void SendSpawnEnvironment(Room.World_.Environment_.Environment environment)
         {
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnEnvironmentSpawn)
+                .Write((byte)SendMessageType.SpawnEnvironment)
                 .Write(environment.ID)
                 .Write(environment.ResourceID)
                 .Write(environment.Transform.localScale.x)
@@ -735,7 +737,7 @@ namespace Room
         public static void SendSpawnStatue(Statue statue)
         {
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnStatueSpawn)
+                .Write((byte)SendMessageType.SpawnStatue)
                 .Write(statue.ID)
                 .Write(statue.ResourceID)
                 .Write(statue.transform.position.x)
@@ -753,7 +755,7 @@ namespace Room
         public static void SendStatueChangeTarget(int statueId, long playerId)
         {
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnStatueChangeTarget)
+                .Write((byte)SendMessageType.StatueChangeTarget)
                 .Write(statueId)
                 .Write(playerId);
 
@@ -769,7 +771,7 @@ namespace Room
         public static void SendDestroyStatue(int statueId)
         {
             WindNetwork.SendDatagram.Reset()
-                .Write((byte)HandlerID.OnDestroyStatue)
+                .Write((byte)SendMessageType.DestroyStatue)
                 .Write(statueId);
 
             foreach (var other in Players.Values)

@@ -1,4 +1,4 @@
-using NorroRix.Network;
+using WindCompany.Network;
 
 namespace Room.Handlers
 {
@@ -25,7 +25,7 @@ namespace Room.Handlers
         {
             sender.Clan.Members.Add(player);
             player.Clan = sender.Clan;
-            sendDatagram.Reset().Write((byte)MessageType.AcceptClan).Write(playerID).Write(sender.Clan.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.JoinedClan).Write(playerID).Write(sender.Clan.ID);
             foreach (var p in Network.Players.Values)
             {
                 p.SendReliable();

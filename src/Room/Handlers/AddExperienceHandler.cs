@@ -1,4 +1,4 @@
-using NorroRix.Network;
+using WindCompany.Network;
 
 namespace Room.Handlers
 {
@@ -20,7 +20,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            sendDatagram.Reset().Write((byte)MessageType.AddExperience).Write(experience);
+            sendDatagram.Reset().Write((byte)SendMessageType.AddExperience).Write(experience);
             player.SendReliable();
         }
     }

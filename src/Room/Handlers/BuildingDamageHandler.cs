@@ -1,5 +1,5 @@
 using UnityEngine;
-using NorroRix.Network;
+using WindCompany.Network;
 
 namespace Room.Handlers
 {
@@ -36,7 +36,7 @@ namespace Room.Handlers
                 damage = -(building.MaxHealth - building.Health);
             }
             building.Health -= damage;
-            WindNetwork.SendDatagram.Reset().Write((byte)MessageType.BuildingDamage).Write(ownerID).Write(buildingID).Write(building.Health).Write(pos).Write(sender.ID);
+            WindNetwork.SendDatagram.Reset().Write((byte)SendMessageType.BuildingDamage).Write(ownerID).Write(buildingID).Write(building.Health).Write(pos).Write(sender.ID);
             if (building.Health <= 0)
             {
                 WindNetwork.SendDatagram.Write(building.Loot);

@@ -1,4 +1,4 @@
-using NorroRix.Network;
+using WindCompany.Network;
 
 namespace Room.Handlers
 {
@@ -18,7 +18,7 @@ namespace Room.Handlers
         public override void ExecuteMessage(Datagram sendDatagram)
         {
             sender.Character.Abilities = abilities;
-            sendDatagram.Reset().Write((byte)MessageType.ChangeAbilitys).Write(sender.ID).Write(sender.Character.Abilities);
+            sendDatagram.Reset().Write((byte)SendMessageType.ChangeAbilitys).Write(sender.ID).Write(sender.Character.Abilities);
             foreach (var p in Network.Players.Values)
             {
                 p.SendReliable();

@@ -1,4 +1,4 @@
-using NorroRix.Network;
+using WindCompany.Network;
 
 namespace Room.Handlers
 {
@@ -17,7 +17,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            sendDatagram.Reset().Write((byte)MessageType.ChatMessage).Write(sender.ID).Write(message);
+            sendDatagram.Reset().Write((byte)SendMessageType.ChatMessage).Write(sender.ID).Write(message);
             foreach (var p in Network.Players.Values)
             {
                 p.SendReliable();

@@ -25,7 +25,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            World_.World.GenerateBullet(resourceID, pos.x, pos.y, rotation, senderID, ObjectType.Player);
+            World_.World.GenerateBullet(resourceID, pos.x, pos.y, rotation, sender.ID, ObjectType.Player);
         }
     }
 }
