@@ -2,8 +2,8 @@
 // LiteNetLib client on 127.0.0.1:8567 in the encoding that the README gives.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using LiteNetLib;
@@ -28,15 +28,16 @@ public static class Server
         }
         _started = true;
         Scene.Build();
-        Run(0, 5);
+        Run(0, 20);
         EnvironmentAtStart = Room.World_.World.Environment.Count;
-        Run(30.5f);
+        Run(31f);
         MobsAfter30s = Room.World_.World.Mobs.Count;
         StatuesAfter30s = Room.World_.World.Statues.Count;
     }
 
     public static void Run(float seconds, int frames = 0, float step = 0.1f)
     {
+        Start();
         for (float time = 0; time < seconds - 1e-4f; time += step)
         {
             FrameLoop.RunFrame(step);
@@ -50,12 +51,14 @@ public static class Server
 
 public sealed class Client : IDisposable
 {
+    private static long _accounts = 1000;
     private readonly NetManager _manager;
     private readonly List<byte[]> _received = new List<byte[]>();
-    public long ID = -1;
-    public NetPeer Peer;
+    public readonly long ID = -1;
+    public readonly int RoomPlayers;
+    public readonly int RoomMax;
 
-    public Client(bool join = true, long accountID = 0, string nickname = "player")
+    public Client(bool join = true, string nickname = "player", long accountID = 0)
     {
         Server.Start();
         var listener = new EventBasedNetListener();
@@ -66,16 +69,19 @@ public sealed class Client : IDisposable
         };
         _manager = new NetManager(listener);
         _manager.Start();
-        Peer = _manager.Connect("127.0.0.1", 8567, "");
-        WaitFor(SendMessageType.GetRoomSettings);
+        _manager.Connect("127.0.0.1", 8567, "");
+        BinaryReader settings = WaitFor(SendMessageType.GetRoomSettings);
+        RoomPlayers = settings.ReadInt32();
+        RoomMax = settings.ReadInt32();
         if (join)
         {
-            Send(ReceiveMessageType.Join, accountID == 0 ? Environment.TickCount64 + _received.GetHashCode() : accountID, nickname, 0);
+            Send(ReceiveMessageType.Join, accountID == 0 ? ++_accounts : accountID, nickname, 0);
             ID = WaitFor(SendMessageType.Joined).ReadInt64();
         }
     }
 
     public Player Player => Network.Players[ID];
+    public Vector2 Position => Player.Character.Transform.position;
 
     public void Send(ReceiveMessageType type, params object[] values)
     {
@@ -105,41 +111,55 @@ public sealed class Client : IDisposable
                     break;
             }
         }
-        Peer.Send(stream.ToArray(), DeliveryMethod.ReliableOrdered);
+        _manager.FirstPeer.Send(stream.ToArray(), DeliveryMethod.ReliableOrdered);
     }
 
-    // Steps the server's frames until a message of the type (that the predicate takes) comes; its
-    // reader is past the type byte.
+    public void Move(Vector2 position)
+    {
+        Send(ReceiveMessageType.MovePlayer, position, 0f, Vector2.zero);
+        Assert.True(Pump(() => Vector2.Distance(Position, position) < 0.01f), "not moved");
+    }
+
+    // Steps the server's frames, at least 0.25 s of real time and the given game time, until done.
+    public bool Pump(Func<bool> done, float seconds = 3f, float step = 0.01f)
+    {
+        var clock = Stopwatch.StartNew();
+        for (float time = 0; time < seconds || clock.ElapsedMilliseconds < 250; time += step)
+        {
+            FrameLoop.RunFrame(step);
+            Thread.Sleep(1);
+            _manager.PollEvents();
+            if (done())
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    // The first message of the type (that the predicate takes), its reader past the type byte.
     public BinaryReader WaitFor(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 3f)
     {
-        BinaryReader reader = Find(type, match, seconds);
-        Assert.True(reader != null, "no " + type);
-        return reader;
+        BinaryReader found = null;
+        Assert.True(Pump(() => (found = Take(type, match)) != null, seconds), "no " + type);
+        return found;
     }
 
     public bool Gets(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 0.5f)
     {
-        return Find(type, match, seconds) != null;
+        return Pump(() => Take(type, match) != null, seconds);
     }
 
-    private BinaryReader Find(SendMessageType type, Func<BinaryReader, bool> match, float seconds)
+    private BinaryReader Take(SendMessageType type, Func<BinaryReader, bool> match)
     {
-        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        do
+        foreach (byte[] message in _received.ToArray())
         {
-            FrameLoop.RunFrame(0.01f);
-            Thread.Sleep(1);
-            _manager.PollEvents();
-            foreach (byte[] message in _received.ToArray())
+            if (message[0] == (byte)type && (match == null || match(Reader(message))))
             {
-                if (message[0] == (byte)type && (match == null || match(Reader(message))))
-                {
-                    _received.Remove(message);
-                    return Reader(message);
-                }
+                _received.Remove(message);
+                return Reader(message);
             }
         }
-        while (DateTime.UtcNow < end);
         return null;
     }
 
