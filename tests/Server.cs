@@ -40,7 +40,7 @@ public static class Server
         Start();
         for (float time = 0; time < seconds - 1e-4f; time += step)
         {
-            FrameLoop.RunFrame(step);
+            FrameLoop.RunFrame(time < seconds ? step : 0);
         }
         for (int i = 0; i < frames; i++)
         {
@@ -126,7 +126,7 @@ public sealed class Client : IDisposable
         var clock = Stopwatch.StartNew();
         for (float time = 0; time < seconds || clock.ElapsedMilliseconds < 250; time += step)
         {
-            FrameLoop.RunFrame(step);
+            FrameLoop.RunFrame(time < seconds ? step : 0);
             Thread.Sleep(1);
             _manager.PollEvents();
             if (done())
