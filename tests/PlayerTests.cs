@@ -55,7 +55,7 @@ public class PlayerTests
         var mob = World.Mobs.Values.First(candidate => candidate.ResourceID < 5);
         Vector2 position = (Vector2)mob.Transform.position + new Vector2(5, 0);
         mover.Move(position);
-        reported = Snapshot(mover.WaitFor(SendMessageType.Move, move => Snapshot(move).mobs.Any(listed => listed.id == mob.ID)));
+        mover.WaitFor(SendMessageType.Move, move => (reported = Snapshot(move)).mobs.Any(listed => listed.id == mob.ID));
         Assert.All(reported.mobs, listed => Assert.True(Vector2.Distance(listed.position, position) < 31));
     }
 
@@ -131,7 +131,6 @@ public class PlayerTests
         player.WaitFor(SendMessageType.PlayerDamage);
         player.Send(ReceiveMessageType.PlayerRespawn);
         BinaryReader respawn = other.WaitFor(SendMessageType.PlayerRespawn, message => message.ReadInt64() == player.ID);
-        Assert.Equal(player.ID, respawn.ReadInt64());
         Assert.Equal(player.Position, new Vector2(respawn.ReadSingle(), respawn.ReadSingle()));
         Assert.True(player.Player.Character.gameObject.activeSelf);
         Assert.Equal(100, player.Player.Character.Health);

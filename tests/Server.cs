@@ -137,11 +137,12 @@ public sealed class Client : IDisposable
         return false;
     }
 
-    // The first message of the type (that the predicate takes), its reader past the type byte.
-    public BinaryReader WaitFor(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 3f)
+    // The first message of the type (that the predicate takes), its reader past what the predicate
+    // read.
+    public BinaryReader WaitFor(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 3f, float step = 0.01f)
     {
         BinaryReader found = null;
-        Assert.True(Pump(() => (found = Take(type, match)) != null, seconds), "no " + type);
+        Assert.True(Pump(() => (found = Take(type, match)) != null, seconds, step), "no " + type);
         return found;
     }
 
@@ -154,20 +155,14 @@ public sealed class Client : IDisposable
     {
         foreach (byte[] message in _received.ToArray())
         {
-            if (message[0] == (byte)type && (match == null || match(Reader(message))))
+            var reader = new BinaryReader(new MemoryStream(message));
+            if (reader.ReadByte() == (byte)type && (match == null || match(reader)))
             {
                 _received.Remove(message);
-                return Reader(message);
+                return reader;
             }
         }
         return null;
-    }
-
-    private static BinaryReader Reader(byte[] message)
-    {
-        var reader = new BinaryReader(new MemoryStream(message));
-        reader.ReadByte();
-        return reader;
     }
 
     public void Dispose()
