@@ -151,13 +151,20 @@ public class PlayerTests
     }
 
     [Fact]
-    public void PingAndExperienceGoToOnePlayerAlone()
+    public void PingGoesToTheSenderAlone()
     {
         using var sender = new Client();
         using var other = new Client();
         sender.Send(ReceiveMessageType.GetPing);
         sender.WaitFor(SendMessageType.GetPing);
         Assert.False(other.Gets(SendMessageType.GetPing));
+    }
+
+    [Fact]
+    public void ExperienceGoesToTheNamedPlayerAlone()
+    {
+        using var sender = new Client();
+        using var other = new Client();
         sender.Send(ReceiveMessageType.AddExperience, other.ID, 2.5f);
         Assert.Equal(2.5f, other.WaitFor(SendMessageType.AddExperience).ReadSingle());
         Assert.False(sender.Gets(SendMessageType.AddExperience));
