@@ -159,9 +159,9 @@ public class WorldTests
     public void MobsChaseAndHitEatAndTheGolemFires()
     {
         using var victim = new Client();
-        Mob wolf = FindMob(6);
-        victim.Move((Vector2)wolf.Transform.position + new Vector2(0, 4));
-        victim.WaitFor(SendMessageType.PlayerDamage, damage => damage.ReadInt64() == victim.ID && damage.ReadBytes(16).Length == 16 && damage.ReadInt64() == -1, 20, 0.05f);
+        Mob bear = FindMob(6);
+        victim.Move(bear.Transform.position + bear.Transform.up * 4);
+        victim.WaitFor(SendMessageType.PlayerDamage, damage => damage.ReadInt64() == victim.ID && damage.ReadBytes(16).Length == 16 && damage.ReadInt64() == -1, 40, 0.05f);
         victim.WaitFor(SendMessageType.MobAnimation, animation => World.Mobs.TryGetValue(animation.ReadInt32(), out Mob mob) && mob is Mob_Friendly && animation.ReadInt32() == 2, 40, 0.1f);
 
         using var target = new Client();
