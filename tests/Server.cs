@@ -146,9 +146,9 @@ public sealed class Client : IDisposable
         return found;
     }
 
-    public bool Gets(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 0.5f)
+    public bool Gets(SendMessageType type, Func<BinaryReader, bool> match = null, float seconds = 0.5f, float step = 0.01f)
     {
-        return Pump(() => Take(type, match) != null, seconds);
+        return Pump(() => Take(type, match) != null, seconds, step);
     }
 
     private BinaryReader Take(SendMessageType type, Func<BinaryReader, bool> match)

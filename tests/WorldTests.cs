@@ -17,9 +17,11 @@ public class WorldTests
         return (health, hasLoot ? damage.ReadInt32() : 0, hasLoot ? damage.ReadByte() : (byte)0);
     }
 
+    // A mob of the kind that no player is near, so that it takes no other target.
     private static Mob FindMob(int resourceID)
     {
-        return World.Mobs.Values.First(mob => mob.ResourceID == resourceID && mob.Health > 20 && !mob.IsAttack);
+        return World.Mobs.Values.First(mob => mob.ResourceID == resourceID && mob.Health > 20 && !mob.IsAttack
+            && Network.Players.Values.All(player => Vector2.Distance(player.Character.Transform.position, mob.Transform.position) > 40));
     }
 
     [Fact]
@@ -160,8 +162,13 @@ public class WorldTests
     {
         using var victim = new Client();
         Mob bear = FindMob(6);
-        victim.Move(bear.Transform.position + bear.Transform.up * 4);
-        victim.WaitFor(SendMessageType.PlayerDamage, damage => damage.ReadInt64() == victim.ID && damage.ReadBytes(16).Length == 16 && damage.ReadInt64() == -1, 40, 0.05f);
+        bool hit = false;
+        for (int i = 0; i < 10 && !hit; i++)
+        {
+            victim.Send(ReceiveMessageType.MovePlayer, (Vector2)(bear.Transform.position + bear.Transform.up * 4), 0f, Vector2.zero);
+            hit = victim.Gets(SendMessageType.PlayerDamage, damage => damage.ReadInt64() == victim.ID && damage.ReadBytes(16).Length == 16 && damage.ReadInt64() == -1, 3, 0.05f);
+        }
+        Assert.True(hit);
         victim.WaitFor(SendMessageType.MobAnimation, animation => World.Mobs.TryGetValue(animation.ReadInt32(), out Mob mob) && mob is Mob_Friendly && animation.ReadInt32() == 2, 40, 0.1f);
 
         using var target = new Client();
@@ -172,11 +179,13 @@ public class WorldTests
         Mob golem = World.Mobs.Values.Single(mob => mob.ResourceID == 7);
         target.Move(golem.Transform.position + golem.Transform.up * 3);
         Assert.True(target.Pump(() => golem.TargetEnemy == (IHealth)target.Player.Character, 5, 0.05f));
-        Assert.True(target.Pump(() =>
+        bool called = false;
+        for (int i = 0; i < 30 && !called; i++)
         {
             target.Send(ReceiveMessageType.MovePlayer, (Vector2)(golem.Transform.position + golem.Transform.up * 15), 0f, Vector2.zero);
-            return target.Gets(SendMessageType.MobRPC, rpc => rpc.ReadInt32() == golem.ID && rpc.ReadInt32() == 0, 0.5f);
-        }, 30, 0.1f));
+            called = target.Gets(SendMessageType.MobRPC, rpc => rpc.ReadInt32() == golem.ID && rpc.ReadInt32() == 0, 1, 0.05f);
+        }
+        Assert.True(called);
         BinaryReader bullet = target.WaitFor(SendMessageType.CreateBullet, fired => fired.ReadInt32() == 4 && fired.ReadBytes(12).Length == 12 && fired.ReadInt64() == golem.ID, 5);
         Assert.Equal((byte)ObjectType.Mob, bullet.ReadByte());
     }
