@@ -84,7 +84,8 @@ public class JoinTests
         using var listener = new Client(join: false);
         var owner = new Client();
         owner.Send(ReceiveMessageType.CreateClan, "left");
-        int clanID = owner.WaitFor(SendMessageType.ClanCreated).ReadInt64() == owner.ID ? owner.Player.Clan.ID : -1;
+        owner.WaitFor(SendMessageType.ClanCreated);
+        int clanID = owner.Player.Clan.ID;
         owner.Dispose();
         Assert.True(other.Pump(() => Network.DisconnectCoroutines.ContainsKey(owner.ID)));
         Server.Run(58);

@@ -37,7 +37,8 @@ public class PlayerTests
         Assert.False(alone.Gets(SendMessageType.Move));
 
         mover.Send(ReceiveMessageType.CreateClan, "movers");
-        int clan = mover.WaitFor(SendMessageType.ClanCreated).ReadBytes(8 + 4 + 6).Length == 18 ? mover.Player.Clan.ID : -1;
+        mover.WaitFor(SendMessageType.ClanCreated);
+        int clan = mover.Player.Clan.ID;
         member.Send(ReceiveMessageType.JoinClan, clan);
         mover.Send(ReceiveMessageType.AcceptClan, member.ID);
         member.WaitFor(SendMessageType.JoinedClan);

@@ -102,7 +102,9 @@ public class WorldTests
         using var owner = new Client();
         using var other = new Client();
         owner.Send(ReceiveMessageType.CreateBuilding, 0, new Vector2(7200, 7000), 0f);
-        int building = owner.WaitFor(SendMessageType.CreateBuilding).ReadBytes(8 + 4 + 8 + 4).Length == 24 ? owner.Player.Buildings.Keys.Single() : -1;
+        BinaryReader created = owner.WaitFor(SendMessageType.CreateBuilding);
+        created.ReadBytes(8 + 4 + 8 + 4);
+        int building = created.ReadInt32();
         other.Send(ReceiveMessageType.BuildingDamage, owner.ID, building, 30, new Vector2(7200, 7001));
         other.Send(ReceiveMessageType.BuildingDamage, owner.ID, building, 1000, new Vector2(7200, 7001));
         foreach (var expected in new[] { (70, 0, (byte)0), (0, 1, (byte)LootType.Stone_x2) })
