@@ -129,18 +129,13 @@ namespace WindCompany.Network
             return true;
         }
 
-        private ReadOnlySpan<byte> Next(int count)
-        {
-            return Take(count);
-        }
-
         public bool Read(ref byte value, ref int readMaxLength)
         {
             if (!Has(1, ref readMaxLength))
             {
                 return false;
             }
-            value = Next(1)[0];
+            value = Take(1)[0];
             return true;
         }
 
@@ -171,7 +166,7 @@ namespace WindCompany.Network
             {
                 return false;
             }
-            value = BinaryPrimitives.ReadInt64LittleEndian(Next(8));
+            value = BinaryPrimitives.ReadInt64LittleEndian(Take(8));
             return true;
         }
 
@@ -194,7 +189,7 @@ namespace WindCompany.Network
                 return false;
             }
             Read(ref count);
-            value = Encoding.UTF8.GetString(Next(count));
+            value = Encoding.UTF8.GetString(Take(count));
             readMaxLength = left;
             return true;
         }
@@ -223,13 +218,13 @@ namespace WindCompany.Network
 
         public Datagram Read(ref int value)
         {
-            value = BinaryPrimitives.ReadInt32LittleEndian(Next(4));
+            value = BinaryPrimitives.ReadInt32LittleEndian(Take(4));
             return this;
         }
 
         public Datagram Read(ref float value)
         {
-            value = BitConverter.Int32BitsToSingle(BinaryPrimitives.ReadInt32LittleEndian(Next(4)));
+            value = BitConverter.Int32BitsToSingle(BinaryPrimitives.ReadInt32LittleEndian(Take(4)));
             return this;
         }
 
