@@ -74,17 +74,17 @@ public class CharacterAbilities : IWritable, IReadable, ISafelyReadable
         return new CharacterAbilities()
         {
             AdditionalMovementSpeed = a.AdditionalMovementSpeed + b.AdditionalMovementSpeed,
-            MultiplierMovementSpeed = a.MultiplierMovementSpeed + b.MultiplierMovementSpeed,
+            MultiplierMovementSpeed = a.MultiplierMovementSpeed * b.MultiplierMovementSpeed,
             AdditionalDamageShortRange = a.AdditionalDamageShortRange + b.AdditionalDamageShortRange,
-            MultiplierDamageShortRange = a.MultiplierDamageShortRange + b.MultiplierDamageShortRange,
+            MultiplierDamageShortRange = a.MultiplierDamageShortRange * b.MultiplierDamageShortRange,
             AdditionalDamageLongRange = a.AdditionalDamageLongRange + b.AdditionalDamageLongRange,
-            MultiplierDamageLongRange = a.MultiplierDamageLongRange + b.MultiplierDamageLongRange,
+            MultiplierDamageLongRange = a.MultiplierDamageLongRange * b.MultiplierDamageLongRange,
             AdditionalHealth = a.AdditionalHealth + b.AdditionalHealth,
-            MultiplierHealth = a.MultiplierHealth + b.MultiplierHealth,
+            MultiplierHealth = a.MultiplierHealth * b.MultiplierHealth,
             AdditionalRegeneration = a.AdditionalRegeneration + b.AdditionalRegeneration,
-            MultiplierRegeneration = a.MultiplierRegeneration + b.MultiplierRegeneration,
+            MultiplierRegeneration = a.MultiplierRegeneration * b.MultiplierRegeneration,
             AdditionalProtection = a.AdditionalProtection + b.AdditionalProtection,
-            MultiplierProtection = a.MultiplierProtection + b.MultiplierProtection,
+            MultiplierProtection = a.MultiplierProtection * b.MultiplierProtection,
         };
     }
 }

@@ -30,9 +30,9 @@ public class ErrorHandler : MonoBehaviour
             //이후 메시지를 출력할 때엔 원래 핸들러로 로그를 출력하고, 다시 여기로 돌아옵니다.
             Debug.unityLogger.logHandler = defaultLogHandler;
             Debug.LogException(exception);
-            WriteException(exception);
             //로그 핸들러를 원상복구 시킵니다.
             Debug.unityLogger.logHandler = this;
+            WriteException(exception);
         }
 
         //Exception 이 아닌 에러는 원래 로그핸들러로 출력합니다.

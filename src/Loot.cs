@@ -12,7 +12,7 @@ public class Loot : IWritable
     private Vector2Int _minMaxCount;
 
     public LootType Type => _type;
-    public int Count => UnityEngine.Random.Range(_minMaxCount.x, _minMaxCount.y);
+    public int Count => UnityEngine.Random.Range(_minMaxCount.x, _minMaxCount.y + 1);
 
     public Datagram WriteToDatagram(Datagram datagram)
     {

@@ -39,7 +39,8 @@ public abstract class Statue : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        players.AddLast(collision.gameObject.GetComponent<Character>());
+        if (collision.gameObject.TryGetComponent(out Character character))
+            players.AddLast(character);
     }
     private void OnTriggerExit2D(Collider2D collision)
     {

@@ -30,11 +30,13 @@ public class Tool_ShortRange : Tool
 
         var hits = Physics2D.OverlapBoxAll(AttackPos, _attackSize, OwnerTransform.localEulerAngles.z, ColliderMask);
         int netObjID = -1;
+        var owner = OwnerTransform.GetComponent<IHealth>();
         foreach (var hit in hits)
         {
             var health = hit.GetComponent<IHealth>();
 
-            health.TakeDamage(_strength, OwnerTransform.position, netObjID);
+            if (!object.Equals(owner, health))
+                health.TakeDamage(_strength, OwnerTransform.position, netObjID);
         }
     }
 }

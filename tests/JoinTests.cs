@@ -53,8 +53,17 @@ public class JoinTests
         }
 
         using var first = new Client(accountID: 999999L);
+        first.Send(ReceiveMessageType.CreateClan, "taken");
+        first.WaitFor(SendMessageType.ClanCreated);
+        int clan = first.Player.Clan.ID;
+        other.Send(ReceiveMessageType.JoinClan, clan);
+        first.WaitFor(SendMessageType.JoinClan);
+        first.Send(ReceiveMessageType.AcceptClan, other.ID);
+        other.WaitFor(SendMessageType.JoinedClan);
         using var second = new Client(accountID: 999999L);
         Assert.Equal((byte)JoinRoomFaildCause.AccauntUsed, first.WaitFor(SendMessageType.JoinFaild).ReadByte());
+        Assert.Equal(clan, other.WaitFor(SendMessageType.DestroyClan).ReadInt32());
+        Assert.Null(other.Player.Clan);
         other.WaitFor(SendMessageType.PlayerLeft, left => left.ReadInt64() == first.ID);
         Assert.False(Network.Players.ContainsKey(first.ID));
         Assert.Equal(999999L, second.Player.AccountID);
@@ -86,6 +95,10 @@ public class JoinTests
         owner.Send(ReceiveMessageType.CreateClan, "left");
         owner.WaitFor(SendMessageType.ClanCreated);
         int clanID = owner.Player.Clan.ID;
+        other.Send(ReceiveMessageType.JoinClan, clanID);
+        owner.WaitFor(SendMessageType.JoinClan);
+        owner.Send(ReceiveMessageType.AcceptClan, other.ID);
+        other.WaitFor(SendMessageType.JoinedClan);
         owner.Dispose();
         Assert.True(other.Pump(() => Network.DisconnectCoroutines.ContainsKey(owner.ID)));
         Server.Run(58);
@@ -95,5 +108,7 @@ public class JoinTests
         other.WaitFor(SendMessageType.PlayerLeft, left => left.ReadInt64() == owner.ID);
         listener.WaitFor(SendMessageType.GetRoomSettings, settings => settings.ReadInt32() == Network.Players.Count);
         Assert.False(Network.Clans.ContainsKey(clanID));
+        Assert.Equal(clanID, other.WaitFor(SendMessageType.DestroyClan).ReadInt32());
+        Assert.Null(other.Player.Clan);
     }
 }

@@ -107,7 +107,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void PlayerHealStopsAtTheMaximumOfSkinAndAbilities()
+    public void PlayerHealStopsAtTheMaximumOfSkinAndAbilitiesAndOnlyHealsTheLiving()
     {
         using var player = new Client();
         player.Send(ReceiveMessageType.PlayerDamage, player.ID, 60, new Vector2(1000, 1000), 0f);
@@ -119,6 +119,15 @@ public class PlayerTests
         {
             player.WaitFor(SendMessageType.PlayerHeal, heal => heal.ReadInt64() == player.ID && heal.ReadInt32() == health);
         }
+
+        player.Send(ReceiveMessageType.PlayerHeal, -1000);
+        Assert.False(player.Gets(SendMessageType.PlayerHeal));
+        player.Send(ReceiveMessageType.PlayerDamage, player.ID, 1000, new Vector2(1000, 1000), 0f);
+        player.WaitFor(SendMessageType.PlayerDamage);
+        player.Send(ReceiveMessageType.PlayerHeal, 10);
+        Assert.False(player.Gets(SendMessageType.PlayerHeal));
+        player.Send(ReceiveMessageType.PlayerRespawn);
+        player.WaitFor(SendMessageType.PlayerRespawn);
     }
 
     [Fact]

@@ -371,11 +371,21 @@ namespace Room
             // itself.
             if (!object.Equals(player.Clan, null))
             {
-                // When the owner's hold ends, the whole clan is removed from Clans; otherwise only
-                // this player leaves the member list.
+                // When the owner's hold ends, the whole clan is removed from Clans, its members are
+                // freed and the remaining players told; otherwise only this player leaves the
+                // member list.
                 if (player.Clan.Owner.Equals(player))
                 {
+                    foreach (var member in player.Clan.Members)
+                    {
+                        member.Clan = null;
+                    }
                     Clans.Remove(player.Clan.ID);
+                    WindNetwork.SendDatagram.Reset().Write((byte)SendMessageType.DestroyClan).Write(player.Clan.ID);
+                    foreach (var other in Players.Values)
+                    {
+                        other.SendReliable();
+                    }
                 }
                 else
                 {

@@ -14,6 +14,8 @@ namespace Room.Handlers
                 return false;
             if (!Network.PlayersByConnection.TryGetValue(senderID, out sender))
                 return false;
+            if (heal < 0 || sender.Character.Health <= 0)
+                return false;
             return true;
         }
 

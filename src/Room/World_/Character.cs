@@ -79,7 +79,7 @@ namespace Room.World_
 
 		private void Update()
 		{
-			if (notMovedCount++ > 10)
+			if (notMovedCount++ > 10 && knockbackCount.Equals(0))
 			{
 				Rigidbody.velocity = Vector2.zero;
 			}
