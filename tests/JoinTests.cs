@@ -62,7 +62,7 @@ public class JoinTests
         other.WaitFor(SendMessageType.JoinedClan);
         using var second = new Client(accountID: 999999L);
         Assert.Equal((byte)JoinRoomFaildCause.AccauntUsed, first.WaitFor(SendMessageType.JoinFaild).ReadByte());
-        Assert.Equal(clan, other.WaitFor(SendMessageType.DestroyClan).ReadInt32());
+        other.WaitFor(SendMessageType.DestroyClan, destroyed => destroyed.ReadInt32() == clan);
         Assert.Null(other.Player.Clan);
         other.WaitFor(SendMessageType.PlayerLeft, left => left.ReadInt64() == first.ID);
         Assert.False(Network.Players.ContainsKey(first.ID));
@@ -108,7 +108,7 @@ public class JoinTests
         other.WaitFor(SendMessageType.PlayerLeft, left => left.ReadInt64() == owner.ID);
         listener.WaitFor(SendMessageType.GetRoomSettings, settings => settings.ReadInt32() == Network.Players.Count);
         Assert.False(Network.Clans.ContainsKey(clanID));
-        Assert.Equal(clanID, other.WaitFor(SendMessageType.DestroyClan).ReadInt32());
+        other.WaitFor(SendMessageType.DestroyClan, destroyed => destroyed.ReadInt32() == clanID);
         Assert.Null(other.Player.Clan);
     }
 }
