@@ -376,16 +376,7 @@ namespace Room
                 // member list.
                 if (player.Clan.Owner.Equals(player))
                 {
-                    foreach (var member in player.Clan.Members)
-                    {
-                        member.Clan = null;
-                    }
-                    Clans.Remove(player.Clan.ID);
-                    WindNetwork.SendDatagram.Reset().Write((byte)SendMessageType.DestroyClan).Write(player.Clan.ID);
-                    foreach (var other in Players.Values)
-                    {
-                        other.SendReliable();
-                    }
+                    SendDestroyClan(player.Clan);
                 }
                 else
                 {
@@ -420,6 +411,27 @@ namespace Room
         }
 
         // ==================================================
+
+        /// <summary>
+        /// Frees the clan's members, removes it from Clans and tells all players.
+        /// </summary>
+        public static void SendDestroyClan(Clan clan)
+        {
+            foreach (var member in clan.Members)
+            {
+                member.Clan = null;
+            }
+            Clans.Remove(clan.ID);
+
+            WindNetwork.SendDatagram.Reset()
+                .Write((byte)SendMessageType.DestroyClan)
+                .Write(clan.ID);
+
+            foreach (var other in Players.Values)
+            {
+                other.SendReliable();
+            }
+        }
 
         public static void SendMobDamage(int id, int damage, Vector2 pos, float knockBackForce, long playerId)
         {

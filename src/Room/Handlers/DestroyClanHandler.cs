@@ -20,13 +20,8 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            for (int i = 0; i < sender.Clan.Members.Count; i++)
-                sender.Clan.Members[i].Clan = null;
-            Network.Clans.Remove(sender.Clan.ID);
-            sendDatagram.Reset().Write((byte)19).Write(sender.Clan.ID);
+            Network.SendDestroyClan(sender.Clan);
             sender.Clan = null;
-            foreach (Player player in Network.Players.Values)
-                player.SendReliable();
         }
     }
 }

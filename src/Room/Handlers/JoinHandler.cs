@@ -52,12 +52,7 @@ namespace Room.Handlers
                 {
                     if (player.Clan.Owner.Equals(player))
                     {
-                        for (int i = 0; i < player.Clan.Members.Count; i++)
-                            player.Clan.Members[i].Clan = null;
-                        Network.Clans.Remove(player.Clan.ID);
-                        sendDatagram.Reset().Write((byte)19).Write(player.Clan.ID);
-                        foreach (Player p in Network.Players.Values)
-                            p.SendReliable();
+                        Network.SendDestroyClan(player.Clan);
                     }
                     else
                     {
