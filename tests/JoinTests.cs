@@ -53,13 +53,7 @@ public class JoinTests
         }
 
         using var first = new Client(accountID: 999999L);
-        first.Send(ReceiveMessageType.CreateClan, "taken");
-        first.WaitFor(SendMessageType.ClanCreated);
-        int clan = first.Player.Clan.ID;
-        other.Send(ReceiveMessageType.JoinClan, clan);
-        first.WaitFor(SendMessageType.JoinClan);
-        first.Send(ReceiveMessageType.AcceptClan, other.ID);
-        other.WaitFor(SendMessageType.JoinedClan);
+        int clan = first.CreateClanWith(other, "taken");
         using var second = new Client(accountID: 999999L);
         Assert.Equal((byte)JoinRoomFaildCause.AccauntUsed, first.WaitFor(SendMessageType.JoinFaild).ReadByte());
         other.WaitFor(SendMessageType.DestroyClan, destroyed => destroyed.ReadInt32() == clan);
@@ -92,13 +86,7 @@ public class JoinTests
         using var other = new Client();
         using var listener = new Client(join: false);
         var owner = new Client();
-        owner.Send(ReceiveMessageType.CreateClan, "left");
-        owner.WaitFor(SendMessageType.ClanCreated);
-        int clanID = owner.Player.Clan.ID;
-        other.Send(ReceiveMessageType.JoinClan, clanID);
-        owner.WaitFor(SendMessageType.JoinClan);
-        owner.Send(ReceiveMessageType.AcceptClan, other.ID);
-        other.WaitFor(SendMessageType.JoinedClan);
+        int clanID = owner.CreateClanWith(other, "left");
         owner.Dispose();
         Assert.True(other.Pump(() => Network.DisconnectCoroutines.ContainsKey(owner.ID)));
         Server.Run(58);

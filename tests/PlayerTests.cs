@@ -36,12 +36,7 @@ public class PlayerTests
         alone.Send(ReceiveMessageType.NoMovePlayer);
         Assert.False(alone.Gets(SendMessageType.Move));
 
-        mover.Send(ReceiveMessageType.CreateClan, "movers");
-        mover.WaitFor(SendMessageType.ClanCreated);
-        int clan = mover.Player.Clan.ID;
-        member.Send(ReceiveMessageType.JoinClan, clan);
-        mover.Send(ReceiveMessageType.AcceptClan, member.ID);
-        member.WaitFor(SendMessageType.JoinedClan);
+        mover.CreateClanWith(member, "movers");
         near.Move(new Vector2(9510, 9500));
         member.Move(new Vector2(9700, 9500));
         mover.Move(new Vector2(9500, 9500));

@@ -114,6 +114,19 @@ public sealed class Client : IDisposable
         _manager.FirstPeer.Send(stream.ToArray(), DeliveryMethod.ReliableOrdered);
     }
 
+    // Creates a clan that the member then joins, and gives its id.
+    public int CreateClanWith(Client member, string name)
+    {
+        Send(ReceiveMessageType.CreateClan, name);
+        WaitFor(SendMessageType.ClanCreated);
+        int clan = Player.Clan.ID;
+        member.Send(ReceiveMessageType.JoinClan, clan);
+        WaitFor(SendMessageType.JoinClan);
+        Send(ReceiveMessageType.AcceptClan, member.ID);
+        member.WaitFor(SendMessageType.JoinedClan);
+        return clan;
+    }
+
     public void Move(Vector2 position)
     {
         Send(ReceiveMessageType.MovePlayer, position, 0f, Vector2.zero);
