@@ -35,7 +35,7 @@ namespace Room.Handlers
             sender.BuildingsCounts[building.BuildingID]++;
             building.Init(pos, rotation, sender);
 
-            sendDatagram.Reset().Write((byte)13).Write(sender.ID).Write(buildingResourceID).Write(pos).Write(rotation).Write(building.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.CreateBuilding).Write(sender.ID).Write(buildingResourceID).Write(pos).Write(rotation).Write(building.ID);
             sender.Buildings.Add(building.ID, building);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();

@@ -27,7 +27,7 @@ namespace Room.Handlers
             Clan clan = new Clan(clanName, sender);
 
             Network.Clans.Add(clan.ID, clan);
-            sendDatagram.Reset().Write((byte)15).Write(sender.ID).Write(clanName).Write(clan.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.ClanCreated).Write(sender.ID).Write(clanName).Write(clan.ID);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();
         }

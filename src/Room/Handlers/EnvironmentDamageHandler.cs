@@ -38,7 +38,7 @@ namespace Room.Handlers
 
             environment.Health -= damage;
 
-            sendDatagram.Reset().Write((byte)5).Write(environmentID).Write(environment.Health).Write(pos).Write(sender.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.EnvironmentDamage).Write(environmentID).Write(environment.Health).Write(pos).Write(sender.ID);
             if (environment.Health <= 0)
             {
                 sendDatagram.Write(environment.Loot);

@@ -12,7 +12,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            sendDatagram.Reset().Write((byte)23);
+            sendDatagram.Reset().Write((byte)SendMessageType.GetPing);
             WindNetwork.SendReliable(senderID);
         }
     }

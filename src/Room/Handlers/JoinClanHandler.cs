@@ -28,7 +28,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            sendDatagram.Reset().Write((byte)16).Write(sender.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.JoinClan).Write(sender.ID);
             clan.Owner.SendReliable();
         }
     }

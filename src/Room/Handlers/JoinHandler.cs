@@ -41,7 +41,7 @@ namespace Room.Handlers
 
                 if (!player.Connection.Equals(senderID))
                 {
-                    sendDatagram.Reset().Write((byte)1).Write((byte)2);
+                    sendDatagram.Reset().Write((byte)SendMessageType.JoinFaild).Write((byte)JoinRoomFaildCause.AccauntUsed);
                     player.SendReliable();
                 }
 
@@ -60,11 +60,11 @@ namespace Room.Handlers
                     }
                 }
 
-                sendDatagram.Reset().Write((byte)3).Write(player.ID);
+                sendDatagram.Reset().Write((byte)SendMessageType.PlayerLeft).Write(player.ID);
                 foreach (Player p in Network.Players.Values)
                     p.SendReliable();
 
-                sendDatagram.Reset().Write((byte)21).Write(Network.Players.Count).Write(Network.MaxPlayerCount);
+                sendDatagram.Reset().Write((byte)SendMessageType.GetRoomSettings).Write(Network.Players.Count).Write(Network.MaxPlayerCount);
                 foreach (long id in Network.Listeners)
                     WindNetwork.SendReliable(id);
             }
@@ -74,11 +74,11 @@ namespace Room.Handlers
                 Network.Listeners.Remove(senderID);
                 Player newPlayer = new Player(senderID, accountID, nickname, skinID);
 
-                sendDatagram.Reset().Write((byte)2).Write(newPlayer.ID).Write(newPlayer.AccountID).Write(newPlayer.Nickname).Write(newPlayer.SkinID);
+                sendDatagram.Reset().Write((byte)SendMessageType.NewPlayer).Write(newPlayer.ID).Write(newPlayer.AccountID).Write(newPlayer.Nickname).Write(newPlayer.SkinID);
                 foreach (Player sendPlayer in Network.Players.Values)
                     sendPlayer.SendReliable();
 
-                sendDatagram.Reset().Write((byte)0).Write(newPlayer.ID).Write(Network.Players.Count);
+                sendDatagram.Reset().Write((byte)SendMessageType.Joined).Write(newPlayer.ID).Write(Network.Players.Count);
                 foreach (Player sendPlayer in Network.Players.Values)
                 {
                     sendDatagram.Write(sendPlayer.ID).Write(sendPlayer.AccountID).Write(sendPlayer.Nickname).Write(sendPlayer.Character.Health).Write(sendPlayer.SkinID).Write(sendPlayer.Rating).Write(sendPlayer.Character.Transform.position.x).Write(sendPlayer.Character.Transform.position.y).Write(sendPlayer.Character.ToolID).Write(sendPlayer.Character.Abilities).Write(sendPlayer.Buildings.Count);
@@ -112,13 +112,13 @@ namespace Room.Handlers
                 Network.Players.Add(newPlayer.ID, newPlayer);
                 Network.PlayersByConnection.Add(newPlayer.Connection, newPlayer);
 
-                sendDatagram.Reset().Write((byte)21).Write(Network.Players.Count).Write(Network.MaxPlayerCount);
+                sendDatagram.Reset().Write((byte)SendMessageType.GetRoomSettings).Write(Network.Players.Count).Write(Network.MaxPlayerCount);
                 foreach (long id in Network.Listeners)
                     WindNetwork.SendReliable(id);
             }
             else
             {
-                sendDatagram.Reset().Write((byte)1).Write((byte)0);
+                sendDatagram.Reset().Write((byte)SendMessageType.JoinFaild).Write((byte)JoinRoomFaildCause.NoFreeSeats);
                 WindNetwork.SendReliable(senderID);
             }
         }

@@ -35,7 +35,7 @@ namespace Room.Handlers
         {
             player.Clan.Members.Remove(player);
             player.Clan = null;
-            sendDatagram.Reset().Write((byte)18).Write(player.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.LeaveClan).Write(player.ID);
             foreach (Player p in Network.Players.Values)
                 p.SendReliable();
         }

@@ -52,7 +52,7 @@ namespace Room.Handlers
                 mob.OnHit(health);
             }
 
-            sendDatagram.Reset().Write((byte)11).Write(mobID).Write(mob.Health).Write(pos).Write(knockbackForce).Write(sender.ID);
+            sendDatagram.Reset().Write((byte)SendMessageType.MobDamage).Write(mobID).Write(mob.Health).Write(pos).Write(knockbackForce).Write(sender.ID);
             if (mob.Health <= 0)
                 sendDatagram.Write(mob.Loot);
             

@@ -35,7 +35,7 @@ namespace Room.Handlers
             sender.AllPing += (int)((Time.time - sender.lastMoveTime) * 1000f);
             sender.lastMoveTime = Time.time;
 
-            sendDatagram.Reset().Write((byte)4);
+            sendDatagram.Reset().Write((byte)SendMessageType.Move);
 
             int count = 0;
             var pos = sendDatagram.index;

@@ -20,7 +20,7 @@ namespace Room.Handlers
             float posX = sender.Character.Transform.position.x;
             float posY = sender.Character.Transform.position.y;
 
-            sendDatagram.Reset().Write((byte)4);
+            sendDatagram.Reset().Write((byte)SendMessageType.Move);
 
             int count = 0;
             var pos = sendDatagram.index;

@@ -19,7 +19,7 @@ namespace Room.Handlers
 
         public override void ExecuteMessage(Datagram sendDatagram)
         {
-            sendDatagram.Reset().Write((byte)7).Write(sender.ID).Write(attack);
+            sendDatagram.Reset().Write((byte)SendMessageType.PlayerAnimation).Write(sender.ID).Write(attack);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();
         }

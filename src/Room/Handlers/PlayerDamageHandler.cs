@@ -52,7 +52,7 @@ namespace Room.Handlers
                 player.Character.AddKnockback(pos, knockbackForce);
             }
 
-            WindNetwork.SendDatagram.Reset().Write((byte)8).Write(playerID).Write(player.Character.Health).Write(pos).Write(knockbackForce).Write(sender.ID);
+            WindNetwork.SendDatagram.Reset().Write((byte)SendMessageType.PlayerDamage).Write(playerID).Write(player.Character.Health).Write(pos).Write(knockbackForce).Write(sender.ID);
             foreach (Player sendPlayer in Network.Players.Values)
                 sendPlayer.SendReliable();
         }

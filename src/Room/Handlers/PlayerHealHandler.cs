@@ -25,7 +25,7 @@ namespace Room.Handlers
             if (sender.Character.Health + heal > maxHealth)
                 heal = maxHealth - sender.Character.Health;
             sender.Character.Health += heal;
-            sendDatagram.Reset().Write((byte)9).Write(sender.ID).Write(sender.Character.Health);
+            sendDatagram.Reset().Write((byte)SendMessageType.PlayerHeal).Write(sender.ID).Write(sender.Character.Health);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();
         }

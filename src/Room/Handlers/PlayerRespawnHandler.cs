@@ -21,7 +21,7 @@ namespace Room.Handlers
         {
             sender.Character.gameObject.SetActive(true);
             sender.Character.Init(sender);
-            sendDatagram.Reset().Write((byte)10).Write(sender.ID).Write(sender.Character.Transform.position.x).Write(sender.Character.Transform.position.y);
+            sendDatagram.Reset().Write((byte)SendMessageType.PlayerRespawn).Write(sender.ID).Write(sender.Character.Transform.position.x).Write(sender.Character.Transform.position.y);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();
         }

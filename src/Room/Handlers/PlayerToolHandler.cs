@@ -20,7 +20,7 @@ namespace Room.Handlers
         public override void ExecuteMessage(Datagram sendDatagram)
         {
             sender.Character.ToolID = toolID;
-            sendDatagram.Reset().Write((byte)6).Write(sender.ID).Write(sender.Character.ToolID);
+            sendDatagram.Reset().Write((byte)SendMessageType.PlayerTool).Write(sender.ID).Write(sender.Character.ToolID);
             foreach (Player player in Network.Players.Values)
                 player.SendReliable();
         }

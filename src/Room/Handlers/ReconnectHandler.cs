@@ -26,7 +26,7 @@ namespace Room.Handlers
                 player.Connection = senderID;
                 Network.PlayersByConnection[senderID] = player;
 
-                sendDatagram.Reset().Write((byte)32).Write(player.ID).Write(Network.Players.Count);
+                sendDatagram.Reset().Write((byte)SendMessageType.Reconnect).Write(player.ID).Write(Network.Players.Count);
                 foreach (Player sendPlayer in Network.Players.Values)
                 {
                     sendDatagram.Write(sendPlayer.ID).Write(sendPlayer.AccountID).Write(sendPlayer.Nickname).Write(sendPlayer.Character.Health).Write(sendPlayer.SkinID).Write(sendPlayer.Rating).Write(sendPlayer.Character.Transform.position.x).Write(sendPlayer.Character.Transform.position.y).Write(sendPlayer.Character.ToolID).Write(sendPlayer.Character.Abilities).Write(sendPlayer.Buildings.Count);
@@ -58,7 +58,7 @@ namespace Room.Handlers
                 return;
             }
 
-            sendDatagram.Reset().Write((byte)1).Write((byte)1);
+            sendDatagram.Reset().Write((byte)SendMessageType.JoinFaild).Write((byte)JoinRoomFaildCause.CantReconnect);
             WindNetwork.SendReliable(senderID);
         }
     }
