@@ -113,7 +113,7 @@ public class Boss_Golem : Mob
 
                             var fireAngle = (Transform.localEulerAngles.z + 90) * Mathf.Deg2Rad;
                             var tempAngle = Transform.localEulerAngles.z * Mathf.Deg2Rad;
-                            var firePosition = (Vector2)new Vector2(Transform.position.x + Mathf.Cos(fireAngle) * 4.2f + Mathf.Cos(tempAngle) * 0.9f,
+                            var firePosition = new Vector2(Transform.position.x + Mathf.Cos(fireAngle) * 4.2f + Mathf.Cos(tempAngle) * 0.9f,
                                     Transform.position.y + Mathf.Sin(fireAngle) * 4.2f + Mathf.Sin(tempAngle) * 0.9f);
 
                             if (TargetEnemy?.Transform)

@@ -439,8 +439,7 @@ namespace Room
             // Health 30 and damage 50, 30-50 < 0, so damage becomes 30 and health ends at 0. With
             // Health 90, MaxHealth 100 and damage -20, 110 > 100, so damage becomes -(100-90) =
             // -10 and health ends at 100.
-            int mobID = id;
-            if (Room.World_.World.Mobs.TryGetValue(mobID, out Room.World_.Mobs_.Mob mob))
+            if (Room.World_.World.Mobs.TryGetValue(id, out Room.World_.Mobs_.Mob mob))
             {
                 if (mob.Health - damage < 0) { damage = mob.Health; }
                 if (mob.Health - damage > mob.MaxHealth) { damage = -(mob.MaxHealth - mob.Health); }
@@ -454,7 +453,7 @@ namespace Room
                 {
                     // The mob leaves World.Mobs before Destroy. Unity finishes destruction at the
                     // end of the frame, so OnDead can still use the mob.
-                    Room.World_.World.Mobs.Remove(mobID);
+                    Room.World_.World.Mobs.Remove(id);
                     Destroy(mob.gameObject);
 
                     mob.OnDead(player?.Character);
@@ -493,8 +492,7 @@ namespace Room
 
         public static void SendEnvironmentDamage(int id, int damage, Vector2 pos, long playerId)
         {
-            int envID = id;
-            if (Room.World_.World.Environment.TryGetValue(envID, out Room.World_.Environment_.Environment env))
+            if (Room.World_.World.Environment.TryGetValue(id, out Room.World_.Environment_.Environment env))
             {
                 // Same clamping as SendMobDamage: health stays within 0 and MaxHealth, and
                 // negative damage heals.
@@ -515,7 +513,7 @@ namespace Room
                     // Loot follows the health fields only on destruction.
                     WindNetwork.SendDatagram.Write(env.Loot);
 
-                    World_.World.Environment.Remove(envID);
+                    World_.World.Environment.Remove(id);
                     // A replacement is spawned at once from the prefab at
                     // NetworkResources.Environment[ResourceID], with no delay, unlike SpawnMob.
                     SpawnEnvironment(NetworkResources.Environment[env.ResourceID]);
@@ -616,7 +614,7 @@ namespace Room
                 // Maximum health comes from the skin data, not from the character, so it depends
                 // on SkinID being a valid index.
                 int maxHealth = NetworkResources.SkinDatas[player.SkinID].Health;
-                if (player.Character.Health - damage > NetworkResources.SkinDatas[player.SkinID].Health) { damage = -(maxHealth - player.Character.Health); }
+                if (player.Character.Health - damage > maxHealth) { damage = -(maxHealth - player.Character.Health); }
                 player.Character.Health -= damage;
 
                 WindNetwork.SendDatagram.Reset()

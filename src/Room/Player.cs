@@ -23,8 +23,7 @@ namespace Room
 			{
 				if (MovesCount != 0)
 				{
-					var ping = ((float)AllPing) / ((float)MovesCount);
-					return ping;
+					return (float)AllPing / MovesCount;
 				}
 				else
 				{

@@ -37,7 +37,7 @@ namespace Room.Handlers
             if (player.Character.Health - damage < 0)
                 damage = player.Character.Health;
             int playerMaxHealth = NetworkResources.SkinDatas[player.SkinID].Health;
-            if (player.Character.Health - damage > NetworkResources.SkinDatas[player.SkinID].Health)
+            if (player.Character.Health - damage > playerMaxHealth)
                 damage = -(playerMaxHealth - player.Character.Health);
 
             player.Character.Health -= damage;
