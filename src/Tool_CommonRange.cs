@@ -27,12 +27,12 @@ public class Tool_CommonRange : Tool
 
         var hits = Physics2D.OverlapCircleAll(AttackPos, AttackRange, ColliderMask);
         int netObjID = -1;
-        var itreated = OwnerTransform.GetComponent<IHealth>();
+        var owner = OwnerTransform.GetComponent<IHealth>();
         for (int i = 0; i < hits.Length; i++)
         {
-            var hitter = hits[i].GetComponent<IHealth>();
-            if (!object.Equals(itreated, hitter))
-                hitter.TakeDamage(_strength, AttackPos, netObjID);
+            var health = hits[i].GetComponent<IHealth>();
+            if (!object.Equals(owner, health))
+                health.TakeDamage(_strength, AttackPos, netObjID);
         }
     }
 }

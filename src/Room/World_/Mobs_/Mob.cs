@@ -68,8 +68,8 @@ namespace Room.World_.Mobs_
         public Vector3 Knockback { get; private set; }
         public void AddKnockback(Vector2 pos, float force)
         {
-            StartCoroutine(Cd());
-            IEnumerator Cd()
+            StartCoroutine(ApplyKnockback());
+            IEnumerator ApplyKnockback()
             {
                 Vector3 knockback = ((Vector2)Transform.position - pos).normalized * force;
                 if (knockbackCount.Equals(0))
